@@ -1,0 +1,11 @@
+using System;
+
+namespace DALVALIO.Component.SecurityExtension
+{
+	public class SecurityExtensionException:Exception
+	{
+		public SecurityExtensionException(String message):base(message)
+		{
+		}
+	}
+}
