@@ -4,8 +4,6 @@ using System.IO;
 using System.Configuration;
 using System.Reflection;
 using System.Text;
-using DALVALIO.Component.SecurityExtension.CompresserModule;
-using DALVALIO.Component.SecurityExtension.ProtecterModule;
 using DALVALIO.Component.SecurityExtension.PassportModule;
 using log4net;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using System.Reflection;
-using DALVALIO.Component.SecurityExtension.CompresserModule;
-using DALVALIO.Component.SecurityExtension.ProtecterModule;
 using DALVALIO.Component.SecurityExtension.PassportModule;
 
 

@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using DALVALIO.Component.SecurityExtension.CompresserModule;
-using DALVALIO.Component.SecurityExtension.ProtecterModule;
 
 namespace DALVALIO.Component.SecurityExtension
 {

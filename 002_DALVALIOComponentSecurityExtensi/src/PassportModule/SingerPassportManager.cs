@@ -43,7 +43,7 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 						continue;				
 					case "PassportAccount":
 						PassportAccountHandler paHandler=new PassportAccountHandler();
-						object result=paHandler.Create(section);
+						object result=paHandler.Create(null,null,section);
 						if(result==null)
 							return;
 						
