@@ -11,7 +11,7 @@ tmp=$(mktemp -d)
 
 dotnet build -v q -nologo Server/Server.csproj && dotnet build -v q -nologo Client/Client.csproj &&
 	dotnet build -v q -nologo TickClient/TickClient.csproj || exit 1
-mkdir -p Server/App_Data && rm -f Server/App_Data/accounts.dat
+mkdir -p Server/App_Data
 mono Server/bin/Server.exe Server/App_Data/accounts.dat demo secret || exit 1
 
 cat > "$tmp/nginx.conf" <<CONF
