@@ -24,11 +24,11 @@ namespace DALVALIO.Component.SecurityExtension
 		public object Create(object parent, object configContext, System.Xml.XmlNode section)
 		{
 			string name = section.Attributes["type"].Value;
-			string[] temp = name.Split (new char[]{','});
+			string[] temp = name.Split (new char[]{','}, 2);
 			if (temp.Length == 2)
 				return System.Reflection.Assembly.Load(temp[1]).CreateInstance(temp[0]);
 			else
-				return System.Reflection.Assembly.GetCallingAssembly().CreateInstance (temp[0]);
+				return System.Reflection.Assembly.GetExecutingAssembly().CreateInstance (temp[0]);
 		}
 	}
 }

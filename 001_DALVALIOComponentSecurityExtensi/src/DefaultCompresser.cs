@@ -59,6 +59,8 @@ namespace DALVALIO.Component.SecurityExtension
 			while(!def.IsFinished)
 			{
 				int size=def.Inflate (mbuffer);
+				if (size == 0 && !def.IsFinished && (def.IsNeedingInput || def.IsNeedingDictionary))
+					throw new SecurityExtensionException ("the compressed data is invalid.");
 				stream.Write (mbuffer,0,size);
 			}
 			return stream.ToArray ();

@@ -275,11 +275,15 @@ namespace DALVALIO.Component.SecurityExtension
 		}
 
 	    /// <summary>
-	    /// The return value comes back later as the initializer passed to Initialize.
+	    /// The return value comes back later as the initializer passed to Initialize. Registered
+	    /// from configuration there is no attribute: one is read from the configuration, on the
+	    /// client port for a client proxy and on the server port for a service.
 	    /// </summary>
 	    public override object GetInitializer(Type serviceType)
 	    {
-	      return typeof(SecurityExtension);
+	      SecurityExtensionAttribute initializer = new SecurityExtensionAttribute();
+	      if (!typeof(SoapHttpClientProtocol).IsAssignableFrom(serviceType)) initializer.Port = PortType.Server;
+	      return initializer;
 	    }
 
 	    public override object GetInitializer(LogicalMethodInfo methodInfo,

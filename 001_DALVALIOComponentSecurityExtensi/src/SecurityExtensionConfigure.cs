@@ -29,26 +29,25 @@ namespace DALVALIO.Component.SecurityExtension
 		}
 
         /// <summary>
-        /// Accepts "TypeName,AssemblyName"; with no comma the type is looked up in the calling
-        /// assembly. Any other number of commas also takes that path with info[0]. A missing type
-        /// gives null, which is cached too.
+        /// Accepts "TypeName,AssemblyName", where the assembly name may go on with its version,
+        /// culture and key; with no comma the type is looked up in the calling assembly. A missing
+        /// type gives null, which is cached too.
         /// </summary>
         public static Type GetTargetType(string typeInfo)
         {
-            // The cache is a static Hashtable with no locking, so concurrent first lookups of one
-            // key can make Add throw on a duplicate.
+            // Writes to the static Hashtable are locked, as it allows one writer beside its readers.
             if (typeHash.Contains(typeInfo)) 
             {
                 return (Type)typeHash[typeInfo];
             }
             else
             {
-                string[] info=typeInfo.Split(',');
+                string[] info=typeInfo.Split(new char[]{','}, 2);
                 Type sType;
                 if (info.Length == 2) sType = Assembly.Load(info[1]).GetType(info[0]);
                 else sType = Assembly.GetCallingAssembly().GetType(info[0]);
 
-                typeHash.Add(typeInfo, sType);
+                lock (typeHash) typeHash[typeInfo] = sType;
                 return sType;
             }
         }

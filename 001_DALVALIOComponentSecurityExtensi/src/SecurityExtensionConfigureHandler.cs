@@ -103,9 +103,7 @@ namespace DALVALIO.Component.SecurityExtension
 									}
 									break;
 								default:
-									// Reports the parent element name rather than the unknown
-									// child.
-									throw new ConfigurationException(aNode.Name,"invalid node");
+									throw new ConfigurationException(bNode.Name,"invalid node");
 							}
 						}
 						break;
@@ -176,7 +174,7 @@ namespace DALVALIO.Component.SecurityExtension
 									}
 									break;
 								default:
-									throw new ConfigurationException(aNode.Name,"invalid node");
+									throw new ConfigurationException(bNode.Name,"invalid node");
 							}
 						}
 						break;

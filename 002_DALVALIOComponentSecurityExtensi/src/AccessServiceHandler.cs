@@ -9,7 +9,7 @@ namespace DALVALIO.Component.SecurityExtension
 		public object Create(XmlNode section)
 		{
 			XmlAttribute handlerClass=(XmlAttribute)section.Attributes["type"];
-			string[] classArray=handlerClass.Value.Split(new char[1]{','});
+			string[] classArray=handlerClass.Value.Split(new char[1]{','},2);
 			
 			if(classArray.Length==2)			
 				return Assembly.Load(classArray[1]).CreateInstance(classArray[0]);

@@ -57,6 +57,8 @@ namespace DALVALIO.Component.SecurityExtension
 			while(!decompresser.IsFinished)
 			{
 				int actualBytes=decompresser.Inflate(temp);
+				if(actualBytes==0&&!decompresser.IsFinished&&(decompresser.IsNeedingInput||decompresser.IsNeedingDictionary))
+					throw new SecurityExtensionException("the compressed data is invalid.");
 				outStream.Write(temp,0,actualBytes);
 			}
 			return outStream.ToArray();

@@ -204,7 +204,7 @@ namespace DALVALIO.Component.SecurityExtension
 
 		public override object GetInitializer(Type serviceType)
 		{				
-			return typeof(SecurityExtension);			
+			return new SecurityExtensionAttribute();			
 		}
 
 		public override object GetInitializer(System.Web.Services.Protocols.LogicalMethodInfo methodInfo, SoapExtensionAttribute attribute)

@@ -82,13 +82,14 @@ namespace DALVALIO.Component.SecurityExtension
 			if (typeHash.Contains(typeInfo))
 				return (Type)typeHash[typeInfo];
 
-			String[] strs = typeInfo.Split(',');
+			String[] strs = typeInfo.Split(new char[] { ',' }, 2);
 			Type retInfo;
 			if (strs.Length == 2)
 				retInfo = Assembly.Load(strs[1]).GetType(strs[0]);
 			else
 				retInfo = Assembly.GetExecutingAssembly().GetType(strs[0]);
-			typeHash.Add(typeInfo, retInfo);
+			lock (typeHash)
+				typeHash[typeInfo] = retInfo;
 			return retInfo;
 		}
 
@@ -104,6 +105,8 @@ namespace DALVALIO.Component.SecurityExtension
 			SecurityExtensionConfigure config = new SecurityExtensionConfigure();
 			foreach (XmlNode passportLevelNode in section.ChildNodes)
 			{
+				if (passportLevelNode.NodeType == XmlNodeType.Comment)
+					continue;
 				switch (passportLevelNode.Name)
 				{
 					case "PassportLevel":
@@ -113,11 +116,15 @@ namespace DALVALIO.Component.SecurityExtension
 					case "Sponsor":
 						foreach (XmlNode n in passportLevelNode.ChildNodes)
 						{
+							if (n.NodeType == XmlNodeType.Comment)
+								continue;
 							switch (n.Name)
 							{
 								case "Passport":
 									foreach (XmlNode passportNode in n.ChildNodes)
 									{
+										if (passportNode.NodeType == XmlNodeType.Comment)
+											continue;
 										switch (passportNode.Name)
 										{
 											case "Handler":
@@ -136,6 +143,8 @@ namespace DALVALIO.Component.SecurityExtension
 								case "Compress":
 									foreach (XmlNode compressNode in n.ChildNodes)
 									{
+										if (compressNode.NodeType == XmlNodeType.Comment)
+											continue;
 										switch (compressNode.Name)
 										{
 											case "Handler":
@@ -154,6 +163,8 @@ namespace DALVALIO.Component.SecurityExtension
 								case "Protect":
 									foreach (XmlNode protectNode in n.ChildNodes)
 									{
+										if (protectNode.NodeType == XmlNodeType.Comment)
+											continue;
 										switch (protectNode.Name)
 										{
 											case "Handler":
@@ -174,7 +185,7 @@ namespace DALVALIO.Component.SecurityExtension
 									}
 									break;
 								default:
-									throw new ConfigurationException(passportLevelNode.Name, "invalid node");
+									throw new ConfigurationException(n.Name, "invalid node");
 
 							}
 						}
@@ -182,11 +193,15 @@ namespace DALVALIO.Component.SecurityExtension
 					case "Supporter":
 						foreach (XmlNode x in passportLevelNode.ChildNodes)
 						{
+							if (x.NodeType == XmlNodeType.Comment)
+								continue;
 							switch (x.Name)
 							{
 								case "Passport":
 									foreach (XmlNode passportNode in x.ChildNodes)
 									{
+										if (passportNode.NodeType == XmlNodeType.Comment)
+											continue;
 										switch (passportNode.Name)
 										{
 											case "Handler":
@@ -205,6 +220,8 @@ namespace DALVALIO.Component.SecurityExtension
 								case "Compress":
 									foreach (XmlNode compressNode in x.ChildNodes)
 									{
+										if (compressNode.NodeType == XmlNodeType.Comment)
+											continue;
 										switch (compressNode.Name)
 										{
 											case "Handler":
@@ -219,6 +236,8 @@ namespace DALVALIO.Component.SecurityExtension
 								case "Protect":
 									foreach (XmlNode protectNode in x.ChildNodes)
 									{
+										if (protectNode.NodeType == XmlNodeType.Comment)
+											continue;
 										switch (protectNode.Name)
 										{
 											case "Handler":
@@ -235,7 +254,7 @@ namespace DALVALIO.Component.SecurityExtension
 									}
 									break;
 								default:
-									throw new ConfigurationException(passportLevelNode.Name, "invalid node");
+									throw new ConfigurationException(x.Name, "invalid node");
 							}
 						}
 						break;

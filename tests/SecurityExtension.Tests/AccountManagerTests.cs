@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using Xunit;
+using DALVALIO.Component.SecurityExtension.Cryptography;
 using DALVALIO.Component.SecurityExtension.Util;
 
 namespace DALVALIO.Component.SecurityExtension.Tests
@@ -28,6 +30,9 @@ namespace DALVALIO.Component.SecurityExtension.Tests
 
 			string file = Path.GetTempFileName();
 			manager.Save(file);
+			DES zeroKey = new DES();
+			zeroKey.SetKey(new byte[8]);
+			Assert.DoesNotContain("demo", Encoding.Unicode.GetString(zeroKey.Decrypt(File.ReadAllBytes(file))));
 			manager.Clear();
 			Assert.Equal(0, manager.Count);
 			manager.Load(file);

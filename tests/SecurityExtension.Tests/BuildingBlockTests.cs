@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 using DALVALIO.Component.SecurityExtension.PassportModule;
 
@@ -66,10 +67,15 @@ namespace DALVALIO.Component.SecurityExtension.Tests
 		}
 
 		[Fact]
-		public void CompresserRefusesAnotherTypeCode()
+		public void CompresserRefusesAnotherTypeCodeOrTruncatedData()
 		{
 			Exception ex = Assert.Throws<SecurityExtensionException>(() => new DefaultCompresser().Decode(Body, new byte[] {0x92, 0}));
 			Assert.Equal("the compress type code is invalide", ex.Message);
+
+			byte[] truncated = Compresser(9).Encode(Body).Take(20).ToArray();
+			Task<byte[]> decode = Task.Run(() => new DefaultCompresser().Decode(truncated, new byte[] {0x91, 0}));
+			AggregateException failed = Assert.Throws<AggregateException>(() => decode.Wait(10000));
+			Assert.Equal("the compressed data is invalid.", failed.InnerException.Message);
 		}
 
 		[Fact]
@@ -111,12 +117,14 @@ namespace DALVALIO.Component.SecurityExtension.Tests
 		}
 
 		[Fact]
-		public void PassportInfoPackerRefusesAnUnknownProtocolParam()
+		public void PassportInfoPackerRefusesAnUnknownProtocolParamOrALongField()
 		{
 			DefaultPassporter passporter = new DefaultPassporter();
 			passporter.SetParams(true, 2, Key);
 			Exception ex = Assert.Throws<InvalidPassportException>(() => new PassportInfoPacker().PackForAccess(passporter, 2, 0, 3, new Passport(Guid.NewGuid()), "", "", Guid.Empty));
 			Assert.Equal("the passport protocal param is invalid.", ex.Message);
+			Exception tooLong = Assert.Throws<InvalidPassportException>(() => new PassportInfoPacker().PackForAccess(passporter, 2, 0, 1, new Passport(Guid.NewGuid()), "seventeen-letters", "pw", Guid.Empty));
+			Assert.Equal("the username or password is longer than 16 characters.", tooLong.Message);
 		}
 	}
 }

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Text.RegularExpressions;
 using System.Xml;
 using Xunit;
 using DALVALIO.Component.SecurityExtension.PassportModule;
@@ -71,6 +73,35 @@ namespace DALVALIO.Component.SecurityExtension.Tests
 
 			attribute.SponsorProtecterParmas = new object[] {1, "AQI="};
 			Assert.Equal(new object[] {1, new byte[] {1, 2}}, attribute.SponsorProtecterParmas);
+		}
+
+		/// <summary>
+		/// The sections are read once in a process: this configuration, without PassportAccount, is
+		/// read in a domain of its own.
+		/// </summary>
+		[Fact]
+		public void AccessServiceIsLoadedWithoutAPassportAccountSection()
+		{
+			string file = Path.GetTempFileName();
+			File.WriteAllText(file, Regex.Replace(File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile), "<PassportAccount [^>]*>", ""));
+			AppDomainSetup setup = new AppDomainSetup();
+			setup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
+			setup.ConfigurationFile = file;
+			AppDomain domain = AppDomain.CreateDomain("NoPassportAccount", null, setup);
+			try
+			{
+				domain.DoCallBack(LogInWithTheCallersAccount);
+			}
+			finally
+			{
+				AppDomain.Unload(domain);
+				File.Delete(file);
+			}
+		}
+
+		static void LogInWithTheCallersAccount()
+		{
+			SingerPassportManager.GetInstance("demo", "secret").DisposePassport();
 		}
 	}
 }

@@ -40,6 +40,16 @@ namespace DALVALIO.Component.SecurityExtension.Tests
 		}
 
 		[Fact]
+		public void CreateKeyGivesEveryValueOfTheSevenKeyBits()
+		{
+			bool[] seen = new bool[128];
+			for (int i = 0; i < 1000; i++)
+				foreach (byte b in DES.CreateKey())
+					seen[b & 0x7f] = true;
+			Assert.All(seen, Assert.True);
+		}
+
+		[Fact]
 		public void DecryptRefusesALengthThatNoEncryptGives()
 		{
 			DES des = new DES();

@@ -1,5 +1,7 @@
 using System.IO;
 using System.Text;
+using System.Web.Services;
+using System.Web.Services.Protocols;
 using Xunit;
 
 namespace DALVALIO.Component.SecurityExtension.Tests
@@ -25,6 +27,20 @@ namespace DALVALIO.Component.SecurityExtension.Tests
 			{
 				return BeforeDeserializeHandler(input);
 			}
+		}
+
+		class Proxy : SoapHttpClientProtocol
+		{
+		}
+
+		[Fact]
+		public void RegistrationFromConfigurationTakesThePortOfTheType()
+		{
+			SecurityExtension extension = new SecurityExtension();
+			object initializer = extension.GetInitializer(typeof(Proxy));
+			extension.Initialize(initializer);
+			Assert.Equal(PortType.Client, ((SecurityExtensionAttribute)initializer).Port);
+			Assert.Equal(PortType.Server, ((SecurityExtensionAttribute)extension.GetInitializer(typeof(WebService))).Port);
 		}
 
 		[Fact]

@@ -1,25 +1,29 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using Xunit;
+using DALVALIO.Component.SecurityExtension.Cryptography;
 using DALVALIO.Component.SecurityExtension.PassportModule;
 using DALVALIO.Component.SecurityExtension.Util;
 
 namespace DALVALIO.Component.SecurityExtension.Tests
 {
 	/// <summary>
-	/// Loads the tick configuration as the tick client does, from one file.
+	/// Loads the tick configuration as the tick client does, from one file, here with an XML
+	/// declaration and comments.
 	/// </summary>
 	static class TickConfigure
 	{
 		public static void Load(string xml = null)
 		{
 			string file = Path.GetTempFileName();
-			File.WriteAllText(file, xml ?? "<SecurityExtension><Configure><PassportLevel value='2'/>" +
-				"<Sponsor><Passport><Handler type='DALVALIO.Component.SecurityExtension.PassportModule.DefaultPassporter'/><KeyData value='kaKzxNXm94g='/></Passport>" +
+			File.WriteAllText(file, xml ?? "<?xml version='1.0'?><SecurityExtension><!-- c --><Configure><!-- c --><PassportLevel value='2'/>" +
+				"<Sponsor><!-- c --><Passport><!-- c --><Handler type='DALVALIO.Component.SecurityExtension.PassportModule.DefaultPassporter'/><KeyData value='kaKzxNXm94g='/></Passport>" +
 				"<Compress><Handler type='DALVALIO.Component.SecurityExtension.DefaultCompresser'/><Level value='9'/></Compress>" +
 				"<Protect><Handler type='DALVALIO.Component.SecurityExtension.DefaultProtecter'/><Level value='2'/><KeyData value='4cKjlIX217g='/></Protect></Sponsor>" +
-				"<Supporter><Passport><Handler type='DALVALIO.Component.SecurityExtension.PassportModule.DefaultPassporter'/><KeyData value='kaKzxNXm94g='/></Passport>" +
+				"<Supporter><!-- c --><Passport><Handler type='DALVALIO.Component.SecurityExtension.PassportModule.DefaultPassporter'/><KeyData value='kaKzxNXm94g='/></Passport>" +
 				"<Compress><Handler type='DALVALIO.Component.SecurityExtension.DefaultCompresser'/></Compress>" +
 				"<Protect><Handler type='DALVALIO.Component.SecurityExtension.DefaultProtecter'/><KeyData value='4cKjlIX217g='/></Protect></Supporter></Configure>" +
 				"<PassportAccount username='demo' password='secret'/>" +
@@ -96,6 +100,32 @@ namespace DALVALIO.Component.SecurityExtension.Tests
 		}
 
 		[Fact]
+		public void RegistrationFromConfigurationGivesAClientAttribute()
+		{
+			TickConfigure.Load();
+			SecurityExtension extension = new SecurityExtension();
+			object initializer = extension.GetInitializer(typeof(object));
+			extension.Initialize(initializer);
+			Assert.Equal(PortType.Client, ((SecurityExtensionAttribute)initializer).Port);
+		}
+
+		[Fact]
+		public void RefusesALongPassportFieldAndTruncatedCompressedData()
+		{
+			DefaultPassporter passporter = new DefaultPassporter();
+			passporter.SetParams(true, 2, new byte[8]);
+			Exception tooLong = Assert.Throws<InvalidPassportException>(() => new PassportInfoPacker().PackForAccess(passporter, 2, 0, 1, new Passport(Guid.NewGuid()), "demo", "seventeen-letters", Guid.Empty));
+			Assert.Equal("the username or password is longer than 16 characters.", tooLong.Message);
+
+			DefaultCompresser compresser = new DefaultCompresser();
+			compresser.SetParams(true, 9);
+			byte[] truncated = compresser.Encode(new byte[1000]).Take(5).ToArray();
+			Task<byte[]> decode = Task.Run(() => new DefaultCompresser().Decode(truncated, compresser.GetParamsData()));
+			AggregateException failed = Assert.Throws<AggregateException>(() => decode.Wait(10000));
+			Assert.Equal("the compressed data is invalid.", failed.InnerException.Message);
+		}
+
+		[Fact]
 		public void ServerPortIsNotSupported()
 		{
 			TickConfigure.Load();
@@ -124,6 +154,9 @@ namespace DALVALIO.Component.SecurityExtension.Tests
 			Assert.Throws<ArgumentException>(() => manager.AddAccount("demo", "other"));
 			string file = Path.GetTempFileName();
 			manager.Save(file);
+			DES zeroKey = new DES();
+			zeroKey.SetKey(new byte[8]);
+			Assert.DoesNotContain("demo", Encoding.Unicode.GetString(zeroKey.Decrypt(File.ReadAllBytes(file))));
 			manager.Clear();
 			manager.Load(file);
 			File.Delete(file);

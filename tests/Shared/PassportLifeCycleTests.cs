@@ -16,9 +16,12 @@ namespace DALVALIO.Component.SecurityExtension.Tests
 	public class FakeAccess : IPassportAccess
 	{
 		public static List<PassportInfo> Requests = new List<PassportInfo>();
+		public static bool Refuse;
 
 		public string Login(string passport)
 		{
+			if (Refuse)
+				throw new InvalidPassportException("error username or password.");
 			return Answer(passport, true);
 		}
 
@@ -66,6 +69,26 @@ namespace DALVALIO.Component.SecurityExtension.Tests
 			Assert.Equal("demo", FakeAccess.Requests[0].Username);
 			Assert.Equal("secret", FakeAccess.Requests[0].Password);
 			Assert.All(FakeAccess.Requests, info => Assert.Equal(passport.PassportID, info.PassportID));
+		}
+
+		[Fact]
+		public void LogsInAgainAfterARefusedLogin()
+		{
+#if TICK
+			TickConfigure.Load();
+#endif
+			FakeAccess.Requests.Clear();
+			FakeAccess.Refuse = true;
+			try
+			{
+				Assert.Throws<InvalidPassportException>(() => SingerPassportManager.GetInstance());
+			}
+			finally
+			{
+				FakeAccess.Refuse = false;
+			}
+			SingerPassportManager.GetInstance().DisposePassport();
+			Assert.Equal(new[] {1, 15}, FakeAccess.Requests.Select(info => info.RequestType));
 		}
 	}
 }

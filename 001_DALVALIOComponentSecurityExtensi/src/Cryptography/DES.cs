@@ -42,7 +42,7 @@ namespace DALVALIO.Component.SecurityExtension.Cryptography
 				random.GetBytes(key);
 			}
 			for (int i = 0; i < 8; i++)
-				key[i] = (byte)(128 + key[i] % 127);
+				key[i] = (byte)(128 + key[i] % 128);
 			return key;
 		}
       

@@ -152,6 +152,8 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 							temp = null;
 							break;
 					}
+					if (temp.Length > 16)
+						throw new InvalidPassportException ("the username or password is longer than 16 characters.");
 					Array.Copy (temp,0,ret,point,temp.Length);
 					point += 16;
 				}

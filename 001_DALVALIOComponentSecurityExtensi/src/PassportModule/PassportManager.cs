@@ -19,6 +19,7 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 				throw new ConfigurationException ("SecurityExtension/Configure","lost security extension configure.");
 			if (sec.PassportLevel == 0)
 				throw new NotSupportedException ("can not create SingerPassportManager when the passport level is 0");
+			manager = new PassportManager ();
 		}
 
 		/// <summary>
@@ -66,9 +67,9 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 			lock (manager.lockObject)
 			{
 				Passport ret = manager.passports.Add (passportid);
-				ret.UpdateTransaction ();
 				if (ret == null)
 					throw new InvalidPassportException ("Server can not create passport.");
+				ret.UpdateTransaction ();
 				return ret;
 			}
 		}

@@ -42,11 +42,12 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 
 			//get username and password
 			object account = System.Configuration.ConfigurationSettings.GetConfig ("SecurityExtension/PassportAccount");
-			if (account == null)
-				return;
-			object[] temp =(object[]) account;
-			username = (string)temp[0];
-			password = (string)temp[1];
+			if (account != null)
+			{
+				object[] temp =(object[]) account;
+				username = (string)temp[0];
+				password = (string)temp[1];
+			}
 			object obj = System.Configuration.ConfigurationSettings.GetConfig ("SecurityExtension/AccessService");
 			if (obj == null)
 				return;
@@ -83,12 +84,13 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 			if (SingerPassportManager.manager == null)
 			{
 				SecurityExtensionConfigure sec = (SecurityExtensionConfigure)System.Configuration.ConfigurationSettings.GetConfig("SecurityExtension/Configure");
-				SingerPassportManager.manager = new SingerPassportManager(Guid.NewGuid());
+				SingerPassportManager created = new SingerPassportManager(Guid.NewGuid());
 				PassportInfoPacker packer = new PassportInfoPacker ();
-				string request = packer.PackForAccess(sponsorPassporter,sec.PassportLevel,0,1,manager.GetPassport(),username,password, Guid.Empty );
+				string request = packer.PackForAccess(sponsorPassporter,sec.PassportLevel,0,1,created.GetPassport(),username,password, Guid.Empty );
 				string response = access.Login (request);
 				PassportInfo info = packer.UnpackForAccess (supporterPassporter, response);
-				manager.UpdatePassport(info,sec.PassportLevel);
+				created.UpdatePassport(info,sec.PassportLevel);
+				SingerPassportManager.manager = created;
 			}
 			return manager;
 		}

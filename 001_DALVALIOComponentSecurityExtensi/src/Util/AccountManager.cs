@@ -14,7 +14,10 @@ namespace DALVALIO.Component.SecurityExtension.Util
 	{
 		private static AccountManager manager=null;//静态对象
 		private Hashtable hash;
-		private byte[] key = new byte[]{0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00}; //密钥
+		//密钥：应用设置 SecurityExtensionAccountKey（Base64），未设置时为全零
+		private byte[] key = System.Configuration.ConfigurationSettings.AppSettings["SecurityExtensionAccountKey"] == null
+			? new byte[]{0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00}
+			: Convert.FromBase64String(System.Configuration.ConfigurationSettings.AppSettings["SecurityExtensionAccountKey"]);
 
 		/// <summary>
 		/// AccountManager
@@ -151,8 +154,8 @@ namespace DALVALIO.Component.SecurityExtension.Util
 		/// <param name="filename">文件名</param>
 		public void Save(string filename)
 		{
-			FileStream stream = new FileStream(filename,FileMode.Create);
 			byte[] buffer = Serialize(); //以加密XML存储在文件中
+			FileStream stream = new FileStream(filename,FileMode.Create);
 			stream.Write(buffer,0,buffer.Length);
 			stream.Close();
 		}

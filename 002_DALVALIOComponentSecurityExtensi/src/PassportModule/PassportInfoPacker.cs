@@ -137,6 +137,8 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 							break;
 					}
 				
+					if(temp_buffer.Length>16)
+						throw new InvalidPassportException("the username or password is longer than 16 characters.");
 					Array.Copy(temp_buffer,0,buffer,pos,temp_buffer.Length);
 					pos+=16;
 				}

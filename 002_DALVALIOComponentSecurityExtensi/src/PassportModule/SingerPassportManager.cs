@@ -26,8 +26,10 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 			XmlDocument config=new XmlDocument();
 			config.Load(filename);
 			
-			foreach(XmlNode section in config.ChildNodes[0].ChildNodes)
+			foreach(XmlNode section in config.DocumentElement.ChildNodes)
 			{				
+				if(section.NodeType==XmlNodeType.Comment)
+					continue;
 				switch (section.Name)
 				{
 					case "Configure":											
@@ -45,7 +47,7 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 						PassportAccountHandler paHandler=new PassportAccountHandler();
 						object result=paHandler.Create(null,null,section);
 						if(result==null)
-							return;
+							continue;
 						
 						object[] ResultArray=(object[])result;
 						username=(string)ResultArray[0];
@@ -87,14 +89,15 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 			if(manager==null)
 			{
 				SecurityExtensionConfigure config=Configure;
-				manager=new SingerPassportManager(GuidUtil.CreateNewGuid());						
+				SingerPassportManager created=new SingerPassportManager(GuidUtil.CreateNewGuid());						
 
 				//send modiefied request for new passport id to access
 				PassportInfoPacker packer=new PassportInfoPacker();					
-				string requestID=packer.PackForAccess(sponsorPassporter,config.PassportLevel,0,1,manager.GetPassport(),username,password,Guid.Empty);
+				string requestID=packer.PackForAccess(sponsorPassporter,config.PassportLevel,0,1,created.GetPassport(),username,password,Guid.Empty);
 				string respondID=access.Login(requestID);
 				PassportInfo respondID_handle=packer.UnpackForAccess(supporterPassporter,respondID);
-				manager.UpdatePassport(respondID_handle,config.PassportLevel);				
+				created.UpdatePassport(respondID_handle,config.PassportLevel);				
+				manager=created;
 			}
 			
 			return manager;

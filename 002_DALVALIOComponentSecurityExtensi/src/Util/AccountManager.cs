@@ -14,7 +14,10 @@ namespace DALVALIO.Component.SecurityExtension.Util
 	{
 		private static AccountManager manager;
 		private Hashtable hash;
-		private byte[] key = new byte[] {0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00};
+		//the key is the app setting SecurityExtensionAccountKey (Base64), or all zero when it is not set
+		private byte[] key = System.Configuration.ConfigurationSettings.AppSettings["SecurityExtensionAccountKey"] == null
+			? new byte[] {0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00}
+			: System.Convert.FromBase64String(System.Configuration.ConfigurationSettings.AppSettings["SecurityExtensionAccountKey"]);
 		
 		private AccountManager()
 		{
@@ -83,8 +86,8 @@ namespace DALVALIO.Component.SecurityExtension.Util
 
 		public void Save(string filename)
 		{
-			FileStream fs = new FileStream(filename, FileMode.Create);
 			byte[] buffer = Serialize();
+			FileStream fs = new FileStream(filename, FileMode.Create);
 			fs.Write(buffer, 0, buffer.Length);
 			fs.Close();
 		}
