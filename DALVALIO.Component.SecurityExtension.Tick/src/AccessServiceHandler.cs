@@ -8,7 +8,7 @@ namespace DALVALIO.Component.SecurityExtension
 	{		
 		public object Create(XmlNode section)
 		{
-			XmlAttribute handlerClass=(XmlAttribute)section.Attributes["type"];
+			XmlAttribute handlerClass=section.Attributes["type"];
 			string[] classArray=handlerClass.Value.Split(new char[1]{','},2);
 			
 			if(classArray.Length==2)			

@@ -104,7 +104,7 @@ namespace DALVALIO.Component.SecurityExtension
 			switch(protectedType)
 			{
 				case 0x01:
-					ret[1]=(byte)0x10;
+					ret[1]=0x10;
 					break;
 			}
 			

@@ -54,7 +54,7 @@ namespace DALVALIO.Component.SecurityExtension
 					}
 											
 					Copy(buffer,newStream);
-					newStream.SetLength((long)buffer.Length);
+					newStream.SetLength(buffer.Length);
 					newStream.Position=0;					
 					break;
 				
@@ -192,8 +192,7 @@ namespace DALVALIO.Component.SecurityExtension
 			
 			deprotecter.SetParams(false,attribute.SupporterProtecterParmas);						
 
-			byte[] buffer=input;		
-			buffer=FormBase64(buffer);						
+			byte[] buffer=FormBase64(input);						
 			
 			securityExtensionPacker=new SecurityExtensionPacker();
 			buffer=securityExtensionPacker.Unpack(buffer,uncompresser,deprotecter);						
@@ -209,7 +208,7 @@ namespace DALVALIO.Component.SecurityExtension
 
 		public override object GetInitializer(System.Web.Services.Protocols.LogicalMethodInfo methodInfo, SoapExtensionAttribute attribute)
 		{					
-			return (SecurityExtensionAttribute)attribute;
+			return attribute;
 		} 
 
 		public override void Initialize(object initializer)

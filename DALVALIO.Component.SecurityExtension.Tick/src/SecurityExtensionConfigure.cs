@@ -43,7 +43,7 @@ namespace DALVALIO.Component.SecurityExtension
 		{
 			public SupporterConfig()
 			{
-				Passport = new PassportConfig(); ;
+				Passport = new PassportConfig();
 				Compress = new CompressConfig();
 				Protect = new ProtectConfig();
 			}

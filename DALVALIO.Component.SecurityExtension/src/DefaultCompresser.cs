@@ -48,9 +48,9 @@ namespace DALVALIO.Component.SecurityExtension
 		/// <returns>decoded data</returns>
 		public byte[] Decode (byte[] input, byte[] param) 
 		{
-			if ((int)(param[0]&0x0f) != 0x1)
+			if ((param[0]&0x0f) != 0x1)
 				throw new SecurityExtensionException ("the compress type code is invalide");
-			if ((int)(param[0]&0xf0) == 0x0) //no compress
+			if ((param[0]&0xf0) == 0x0) //no compress
 				return input;
 			System.IO.MemoryStream stream = new System.IO.MemoryStream ();
 			byte[] mbuffer =new byte[512];

@@ -52,8 +52,8 @@ namespace DALVALIO.Component.SecurityExtension
 		/// <returns>decoded data</returns>
 		public byte[] Decode (byte[] input, byte[] param) 
 		{
-			protectedType = (int)(param[0]&0x0f);
-			int tp = (int)((param[0]&0xf0) >> 4);
+			protectedType = param[0]&0x0f;
+			int tp = (param[0]&0xf0) >> 4;
 			if (tp != 0x0)
 				throw new SecurityExtensionException ("the algorithmic code is invalide.");
 			switch (protectedType)

@@ -256,9 +256,8 @@ namespace DALVALIO.Component.SecurityExtension
 			protecter.SetParams(false, attribute.SupporterProtecterParmas);
 
 
-			byte[] buffer = input;
 			// Base64 must be removed first because the framed header is binary.
-			buffer = FormBase64(buffer);
+			byte[] buffer = FormBase64(input);
 			//dump debug info 
 			string outputDirectory = ConfigurationSettings.AppSettings["SecurityExtensionDebugOutputDirectory"];
 			if(outputDirectory != null)
@@ -290,7 +289,7 @@ namespace DALVALIO.Component.SecurityExtension
 	      SoapExtensionAttribute attribute)
 	    {
 	      // Per-method initializer: the attribute itself, which Initialize stores.
-	      return(SecurityExtensionAttribute) attribute;
+	      return attribute;
 	    }
 
 		public override void Initialize(object initializer)

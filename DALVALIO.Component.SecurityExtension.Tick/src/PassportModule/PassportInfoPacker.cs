@@ -201,7 +201,7 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 							int head=16;
 							for(int j=0;j<16;j++)
 							{
-								if(temp_buffer[j]==(byte)0)
+								if(temp_buffer[j]==0)
 								{
 									head=j;
 									break;
@@ -213,7 +213,7 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 							int head2=16;
 							for(int j=0;j<16;j++)
 							{
-								if(temp_buffer[j]==(byte)0)
+								if(temp_buffer[j]==0)
 								{
 									head2=j;
 									break;
@@ -303,8 +303,7 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 				return;
 			
 			SingerPassportManager spu=SingerPassportManager.GetInstance();
-			SecurityExtensionConfigure config=SingerPassportManager.Configure;
-			spu.UpdatePassport(passportInfo,config.PassportLevel);
+			spu.UpdatePassport(passportInfo,SingerPassportManager.Configure.PassportLevel);
 		}
 	}
 	

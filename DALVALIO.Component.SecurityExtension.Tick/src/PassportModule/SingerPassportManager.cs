@@ -55,8 +55,7 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 						continue;
 					case "AccessService":
 						AccessServiceHandler accHandler=new AccessServiceHandler();
-						object access_obj=accHandler.Create(section);						
-						access=(IPassportAccess)access_obj;
+						access=(IPassportAccess)accHandler.Create(section);
 						continue;
 				}
 				
@@ -88,15 +87,14 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 			
 			if(manager==null)
 			{
-				SecurityExtensionConfigure config=Configure;
 				SingerPassportManager created=new SingerPassportManager(GuidUtil.CreateNewGuid());						
 
 				//send modiefied request for new passport id to access
 				PassportInfoPacker packer=new PassportInfoPacker();					
-				string requestID=packer.PackForAccess(sponsorPassporter,config.PassportLevel,0,1,created.GetPassport(),username,password,Guid.Empty);
+				string requestID=packer.PackForAccess(sponsorPassporter,Configure.PassportLevel,0,1,created.GetPassport(),username,password,Guid.Empty);
 				string respondID=access.Login(requestID);
 				PassportInfo respondID_handle=packer.UnpackForAccess(supporterPassporter,respondID);
-				created.UpdatePassport(respondID_handle,config.PassportLevel);				
+				created.UpdatePassport(respondID_handle,Configure.PassportLevel);				
 				manager=created;
 			}
 			
@@ -105,8 +103,6 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 		
 		public static SingerPassportManager GetInstance()
 		{			
-			SecurityExtensionConfigure config=Configure;
-			
 			manager=GetInstance(username,password);
 
 			if(manager==null)
@@ -121,10 +117,8 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 		
 		public void DisposePassport()
 		{
-			SecurityExtensionConfigure config=Configure;
-			
 			PassportInfoPacker packer=new PassportInfoPacker();			
-			string requestID=packer.PackForAccess(sponsorPassporter,config.PassportLevel,0,15,manager.GetPassport(),"","",Guid.Empty);
+			string requestID=packer.PackForAccess(sponsorPassporter,Configure.PassportLevel,0,15,manager.GetPassport(),"","",Guid.Empty);
 			access.Logout(requestID);
 			
 			manager=null;
@@ -160,8 +154,7 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 			string respondID=access.DisposeAsynPassport(requestID);
 			PassportInfo respondID_handle=packer.UnpackForAccess(supporterPassporter,respondID);
 			
-			SecurityExtensionConfigure config=Configure;
-			manager.UpdatePassport(respondID_handle,config.PassportLevel);
+			manager.UpdatePassport(respondID_handle,Configure.PassportLevel);
 		}
 		
 		private bool CheckPassport(PassportInfo pi,int level)

@@ -188,7 +188,7 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 				throw new InvalidPassportException ("the passport data is invalid.(length)");
 			int point = 4;
 			PassportInfo info=new PassportInfo();
-			info.RequestType = (int)requestType;
+			info.RequestType = requestType;
 			for (int i=helper.Length-1;i>-1;i--)
 			{
 				if ((att&helper[i]) == helper[i])

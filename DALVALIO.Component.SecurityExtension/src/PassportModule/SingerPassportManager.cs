@@ -101,7 +101,6 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 		/// <returns></returns>
 		public static SingerPassportManager GetInstance ()
 		{
-			SecurityExtensionConfigure sec = (SecurityExtensionConfigure)System.Configuration.ConfigurationSettings.GetConfig("SecurityExtension/Configure");
 			SingerPassportManager.manager = GetInstance (SingerPassportManager.username, SingerPassportManager.password);
 			if (SingerPassportManager.manager == null)
 				throw new InvalidPassportException ("singer passport manager can not be created.");
