@@ -40,9 +40,9 @@ namespace DALVALIO.Component.SecurityExtension
 		public byte[] Decode(byte[] input,byte[] param)
 		{
 			this.protectedType=param[0]&0x0f;
-			int inter=param[0]>>4;
+			int algorithmCode=param[0]>>4;
 			
-			if(inter!=0)
+			if(algorithmCode!=0)
 				throw new SecurityExtensionException("the algorithmic code is invalide.");
 
 			switch (protectedType)

@@ -103,25 +103,25 @@ namespace DALVALIO.Component.SecurityExtension
 		public object Create(XmlNode section)
 		{
 			SecurityExtensionConfigure config = new SecurityExtensionConfigure();
-			foreach (XmlNode passportLevelNode in section.ChildNodes)
+			foreach (XmlNode configNode in section.ChildNodes)
 			{
-				if (passportLevelNode.NodeType == XmlNodeType.Comment)
+				if (configNode.NodeType == XmlNodeType.Comment)
 					continue;
-				switch (passportLevelNode.Name)
+				switch (configNode.Name)
 				{
 					case "PassportLevel":
-						if (passportLevelNode.Attributes["value"] != null)
-							config.PassportLevel = int.Parse(passportLevelNode.Attributes["value"].Value);
+						if (configNode.Attributes["value"] != null)
+							config.PassportLevel = int.Parse(configNode.Attributes["value"].Value);
 						break;
 					case "Sponsor":
-						foreach (XmlNode n in passportLevelNode.ChildNodes)
+						foreach (XmlNode sponsorNode in configNode.ChildNodes)
 						{
-							if (n.NodeType == XmlNodeType.Comment)
+							if (sponsorNode.NodeType == XmlNodeType.Comment)
 								continue;
-							switch (n.Name)
+							switch (sponsorNode.Name)
 							{
 								case "Passport":
-									foreach (XmlNode passportNode in n.ChildNodes)
+									foreach (XmlNode passportNode in sponsorNode.ChildNodes)
 									{
 										if (passportNode.NodeType == XmlNodeType.Comment)
 											continue;
@@ -141,7 +141,7 @@ namespace DALVALIO.Component.SecurityExtension
 									}
 									break;
 								case "Compress":
-									foreach (XmlNode compressNode in n.ChildNodes)
+									foreach (XmlNode compressNode in sponsorNode.ChildNodes)
 									{
 										if (compressNode.NodeType == XmlNodeType.Comment)
 											continue;
@@ -161,7 +161,7 @@ namespace DALVALIO.Component.SecurityExtension
 									}
 									break;
 								case "Protect":
-									foreach (XmlNode protectNode in n.ChildNodes)
+									foreach (XmlNode protectNode in sponsorNode.ChildNodes)
 									{
 										if (protectNode.NodeType == XmlNodeType.Comment)
 											continue;
@@ -185,20 +185,20 @@ namespace DALVALIO.Component.SecurityExtension
 									}
 									break;
 								default:
-									throw new ConfigurationException(n.Name, "invalid node");
+									throw new ConfigurationException(sponsorNode.Name, "invalid node");
 
 							}
 						}
 						break;
 					case "Supporter":
-						foreach (XmlNode x in passportLevelNode.ChildNodes)
+						foreach (XmlNode supporterNode in configNode.ChildNodes)
 						{
-							if (x.NodeType == XmlNodeType.Comment)
+							if (supporterNode.NodeType == XmlNodeType.Comment)
 								continue;
-							switch (x.Name)
+							switch (supporterNode.Name)
 							{
 								case "Passport":
-									foreach (XmlNode passportNode in x.ChildNodes)
+									foreach (XmlNode passportNode in supporterNode.ChildNodes)
 									{
 										if (passportNode.NodeType == XmlNodeType.Comment)
 											continue;
@@ -218,7 +218,7 @@ namespace DALVALIO.Component.SecurityExtension
 									}
 									break;
 								case "Compress":
-									foreach (XmlNode compressNode in x.ChildNodes)
+									foreach (XmlNode compressNode in supporterNode.ChildNodes)
 									{
 										if (compressNode.NodeType == XmlNodeType.Comment)
 											continue;
@@ -234,7 +234,7 @@ namespace DALVALIO.Component.SecurityExtension
 									}
 									break;
 								case "Protect":
-									foreach (XmlNode protectNode in x.ChildNodes)
+									foreach (XmlNode protectNode in supporterNode.ChildNodes)
 									{
 										if (protectNode.NodeType == XmlNodeType.Comment)
 											continue;
@@ -254,12 +254,12 @@ namespace DALVALIO.Component.SecurityExtension
 									}
 									break;
 								default:
-									throw new ConfigurationException(x.Name, "invalid node");
+									throw new ConfigurationException(supporterNode.Name, "invalid node");
 							}
 						}
 						break;
 					default:
-						throw new ConfigurationException(passportLevelNode.Name, "invalid node");
+						throw new ConfigurationException(configNode.Name, "invalid node");
 				}
 			}
 			return config;

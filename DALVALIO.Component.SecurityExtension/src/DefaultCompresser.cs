@@ -54,12 +54,12 @@ namespace DALVALIO.Component.SecurityExtension
 				return input;
 			System.IO.MemoryStream stream = new System.IO.MemoryStream ();
 			byte[] mbuffer =new byte[512];
-			Inflater def = new Inflater ();
-			def.SetInput (input);
-			while(!def.IsFinished)
+			Inflater inflater = new Inflater ();
+			inflater.SetInput (input);
+			while(!inflater.IsFinished)
 			{
-				int size=def.Inflate (mbuffer);
-				if (size == 0 && !def.IsFinished && (def.IsNeedingInput || def.IsNeedingDictionary))
+				int size=inflater.Inflate (mbuffer);
+				if (size == 0 && !inflater.IsFinished && (inflater.IsNeedingInput || inflater.IsNeedingDictionary))
 					throw new SecurityExtensionException ("the compressed data is invalid.");
 				stream.Write (mbuffer,0,size);
 			}

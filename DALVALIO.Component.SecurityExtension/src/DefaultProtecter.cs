@@ -53,8 +53,8 @@ namespace DALVALIO.Component.SecurityExtension
 		public byte[] Decode (byte[] input, byte[] param) 
 		{
 			protectedType = param[0]&0x0f;
-			int tp = (param[0]&0xf0) >> 4;
-			if (tp != 0x0)
+			int algorithmCode = (param[0]&0xf0) >> 4;
+			if (algorithmCode != 0x0)
 				throw new SecurityExtensionException ("the algorithmic code is invalide.");
 			switch (protectedType)
 			{

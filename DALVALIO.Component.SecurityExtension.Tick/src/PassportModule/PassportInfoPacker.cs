@@ -14,30 +14,30 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 	/// </summary>
 	public class PassportInfoPacker
 	{				
-		private Hashtable hash;		
-		private byte[] helper;
+		private Hashtable fieldMasks;		
+		private byte[] fieldFlags;
 		
 		public PassportInfoPacker()
 		{			
-			hash=new Hashtable();
-			hash.Add("002",0);
-			hash.Add("012",0);
-			hash.Add("101",56);
-			hash.Add("201",56);   
-			hash.Add("111",32);
-			hash.Add("211",36);
-			hash.Add("102",32);
-			hash.Add("202",36);
-			hash.Add("112",32);
-			hash.Add("212",38);
-			hash.Add("204",37);
-			hash.Add("214",37);
-			hash.Add("205",36);
-			hash.Add("215",38);
-			hash.Add("10f",32);
-			hash.Add("20f",32);		
+			fieldMasks=new Hashtable();
+			fieldMasks.Add("002",0);
+			fieldMasks.Add("012",0);
+			fieldMasks.Add("101",56);
+			fieldMasks.Add("201",56);   
+			fieldMasks.Add("111",32);
+			fieldMasks.Add("211",36);
+			fieldMasks.Add("102",32);
+			fieldMasks.Add("202",36);
+			fieldMasks.Add("112",32);
+			fieldMasks.Add("212",38);
+			fieldMasks.Add("204",37);
+			fieldMasks.Add("214",37);
+			fieldMasks.Add("205",36);
+			fieldMasks.Add("215",38);
+			fieldMasks.Add("10f",32);
+			fieldMasks.Add("20f",32);		
 			
-			helper=new byte[6]{0x01,0x02,0x04,0x08,0x10,0x20};
+			fieldFlags=new byte[6]{0x01,0x02,0x04,0x08,0x10,0x20};
 		}
 		
 		protected PassportInfo CombinePassport(int requestType,Passport ps,
@@ -73,24 +73,24 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 		protected byte[] SerializePassportInfo(int level,int direction,PassportInfo info)
 		{
 			//information part
-			int padRequestType=2;
+			int requestType=2;
 			if(info!=null)
-				padRequestType=info.RequestType;
+				requestType=info.RequestType;
 			
-			string temp=level.ToString()+direction.ToString()+padRequestType.ToString("x");
-			if(temp.StartsWith("0"))
-				temp="002";
+			string param=level.ToString()+direction.ToString()+requestType.ToString("x");
+			if(param.StartsWith("0"))
+				param="002";
 							
-			if(!hash.Contains(temp))
+			if(!fieldMasks.Contains(param))
 				throw new InvalidPassportException("the passport protocal param is invalid.");
 			
-			int passportParam=(int)hash[temp];				
+			int fieldMask=(int)fieldMasks[param];				
 			
 			//calculate capacity
 			int capacity=4;
-			for(int i=0;i<helper.Length;i++)
+			for(int i=0;i<fieldFlags.Length;i++)
 			{
-				if((passportParam&helper[i])==helper[i])
+				if((fieldMask&fieldFlags[i])==fieldFlags[i])
 					capacity+=16;
 			}
 				
@@ -102,17 +102,17 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 			if(direction==1)
 				buffer[2]=0x01;
 			
-			padRequestType<<=4;
-			buffer[3]=(byte)(level+padRequestType);
+			requestType<<=4;
+			buffer[3]=(byte)(level+requestType);
 				
 			int pos=4;
 			//write information
-			for(int i=helper.Length-1;i>-1;i--)
+			for(int i=fieldFlags.Length-1;i>-1;i--)
 			{
-				if((passportParam&helper[i])==helper[i])
+				if((fieldMask&fieldFlags[i])==fieldFlags[i])
 				{
 					byte[] temp_buffer;
-					switch(helper[i])
+					switch(fieldFlags[i])
 					{
 						case 0x20:
 							temp_buffer=info.PassportID.ToByteArray();
@@ -161,18 +161,18 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 			int direction=input[2]&0x01; //00000001
 			int level=input[3]&0x0f;     //00001111
 			int requestType=(input[3]>>4)&0x0f;
-			string temp=level.ToString()+direction.ToString()+requestType.ToString("x");
+			string param=level.ToString()+direction.ToString()+requestType.ToString("x");
 			
-			if(!hash.Contains(temp))
+			if(!fieldMasks.Contains(param))
 				throw new InvalidPassportException("the passport protocal param is invalid.");
 			
-			int passportParam=(int)hash[temp];				
+			int fieldMask=(int)fieldMasks[param];				
 			
 			//resolve capacity
 			int capacity=4;
-			for(int i=0;i<helper.Length;i++)
+			for(int i=0;i<fieldFlags.Length;i++)
 			{
-				if((passportParam&helper[i])==helper[i])
+				if((fieldMask&fieldFlags[i])==fieldFlags[i])
 					capacity+=16;
 			}
 			
@@ -185,14 +185,14 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 			pi.RequestType=requestType;
 								
 			//read information
-			for(int i=helper.Length-1;i>-1;i--)
+			for(int i=fieldFlags.Length-1;i>-1;i--)
 			{
-				if((passportParam&helper[i])==helper[i])
+				if((fieldMask&fieldFlags[i])==fieldFlags[i])
 				{
 					byte[] temp_buffer=new byte[16];
 					Array.Copy(input,pos,temp_buffer,0,16);
 										
-					switch(helper[i])
+					switch(fieldFlags[i])
 					{
 						case 0x20:
 							pi.PassportID=new Guid(temp_buffer);

@@ -91,10 +91,10 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 
 				//send modiefied request for new passport id to access
 				PassportInfoPacker packer=new PassportInfoPacker();					
-				string requestID=packer.PackForAccess(sponsorPassporter,Configure.PassportLevel,0,1,created.GetPassport(),username,password,Guid.Empty);
-				string respondID=access.Login(requestID);
-				PassportInfo respondID_handle=packer.UnpackForAccess(supporterPassporter,respondID);
-				created.UpdatePassport(respondID_handle,Configure.PassportLevel);				
+				string request=packer.PackForAccess(sponsorPassporter,Configure.PassportLevel,0,1,created.GetPassport(),username,password,Guid.Empty);
+				string response=access.Login(request);
+				PassportInfo info=packer.UnpackForAccess(supporterPassporter,response);
+				created.UpdatePassport(info,Configure.PassportLevel);				
 				manager=created;
 			}
 			
@@ -118,8 +118,8 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 		public void DisposePassport()
 		{
 			PassportInfoPacker packer=new PassportInfoPacker();			
-			string requestID=packer.PackForAccess(sponsorPassporter,Configure.PassportLevel,0,15,manager.GetPassport(),"","",Guid.Empty);
-			access.Logout(requestID);
+			string request=packer.PackForAccess(sponsorPassporter,Configure.PassportLevel,0,15,manager.GetPassport(),"","",Guid.Empty);
+			access.Logout(request);
 			
 			manager=null;
 		}
@@ -150,11 +150,11 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 		public void DisposeAsynPassport()
 		{
 			PassportInfoPacker packer=new PassportInfoPacker();			
-			string requestID=packer.PackForAccess(sponsorPassporter,2,0,5,manager.GetPassport(),"","",Guid.Empty);
-			string respondID=access.DisposeAsynPassport(requestID);
-			PassportInfo respondID_handle=packer.UnpackForAccess(supporterPassporter,respondID);
+			string request=packer.PackForAccess(sponsorPassporter,2,0,5,manager.GetPassport(),"","",Guid.Empty);
+			string response=access.DisposeAsynPassport(request);
+			PassportInfo info=packer.UnpackForAccess(supporterPassporter,response);
 			
-			manager.UpdatePassport(respondID_handle,Configure.PassportLevel);
+			manager.UpdatePassport(info,Configure.PassportLevel);
 		}
 		
 		private bool CheckPassport(PassportInfo pi,int level)

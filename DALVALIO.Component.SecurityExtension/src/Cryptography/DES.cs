@@ -84,18 +84,18 @@ namespace DALVALIO.Component.SecurityExtension.Cryptography
 				throw new ArgumentException("输入缓冲区的长度小于输入偏移量和输入计数之和"); 
 
 			// 分割后的块个数。
-			int piceceCount = (inputCount + 7) / 8; 
+			int pieceCount = (inputCount + 7) / 8; 
 			// 输出的字节数组 
-			byte[] outputBuffer = new byte[(piceceCount * 8) + 4];
+			byte[] outputBuffer = new byte[(pieceCount * 8) + 4];
 			// 把原始字节数到数据保存到输出缓冲区
 			Array.Copy(IntAndBytesConverter.ConvertInttoBytes(inputCount), 0, outputBuffer, 0, 4);
 
 			// 分块加密，然后储存到输出缓冲区。
-			for (int i = 0; i < piceceCount; i++)
+			for (int i = 0; i < pieceCount; i++)
 			{
-				byte[] srcPicece = new byte[8];
-				Array.Copy(inputBuffer, inputOffset + (i * 8), srcPicece, 0, inputCount > (i + 1) * 8 ? 8 : inputCount - i * 8);
-				Array.Copy(des.Encrypt(srcPicece), 0, outputBuffer, 4 + (i * 8), 8);
+				byte[] srcPiece = new byte[8];
+				Array.Copy(inputBuffer, inputOffset + (i * 8), srcPiece, 0, inputCount > (i + 1) * 8 ? 8 : inputCount - i * 8);
+				Array.Copy(des.Encrypt(srcPiece), 0, outputBuffer, 4 + (i * 8), 8);
 			}
 
 			return outputBuffer; 
@@ -132,10 +132,10 @@ namespace DALVALIO.Component.SecurityExtension.Cryptography
 			// 分块解密。
 			for (int i = 0; i < (inputBuffer.Length - 4) / 8; i++) 
 			{
-				byte[] srcPicece = new byte[8]; 
-				Array.Copy(inputBuffer, 4 + (i * 8), srcPicece, 0, 8);
+				byte[] srcPiece = new byte[8]; 
+				Array.Copy(inputBuffer, 4 + (i * 8), srcPiece, 0, 8);
 				// 把解密后的数据直接拷贝到最终的缓冲区。
-				Array.Copy(des.Decrypt(srcPicece), 0, outputBuffer, i * 8, orgLength > (i + 1) * 8 ? 8 : orgLength - i * 8); 
+				Array.Copy(des.Decrypt(srcPiece), 0, outputBuffer, i * 8, orgLength > (i + 1) * 8 ? 8 : orgLength - i * 8); 
 			}
 
 

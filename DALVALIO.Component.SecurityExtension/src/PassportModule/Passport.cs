@@ -10,7 +10,7 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 		public Passport(Guid passportid) 
 		{ 
 			// 此ID用于保障数据交换双方的安全。
-			_passortid = passportid;
+			_passportid = passportid;
 			// 事务ID，用于当前通行证的事务标识。
 			_transid = Guid.Empty;
 			InternalAsynID = Guid.Empty;
@@ -21,7 +21,7 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 		/// </summary>
 		public Guid PassportID 
 		{ 
-			get { return _passortid; }
+			get { return _passportid; }
 		}
 
 		/// <summary>
@@ -105,7 +105,7 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 		/// <summary>
 		/// broker 交换的 id
 		/// </summary>
-		private Guid _passortid;
+		private Guid _passportid;
 
 		/// <summary>
 		/// 本次交换的事务ID

@@ -9,31 +9,31 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 	/// </remarks>
 	public class PassportInfoPacker
 	{
-		private Hashtable hash;
-		private byte[] helper;
+		private Hashtable fieldMasks;
+		private byte[] fieldFlags;
 		/// <summary>
 		/// construct function.
 		/// </summary>
 		public PassportInfoPacker()
 		{
-			hash = new Hashtable();
-			hash.Add ("002",0);
-				hash.Add ("012",0);
-			hash.Add ("101",56);
-				hash.Add ("201",56);
-			hash.Add ("111",32);
-				hash.Add ("211",36);
-			hash.Add ("102",32);
-				hash.Add ("202",36);
-			hash.Add ("112",32);
-				hash.Add ("212",38);
-			hash.Add ("204",37);
-				hash.Add ("214",37);
-			hash.Add ("205",36);
-				hash.Add ("215",38);
-			hash.Add ("10f",32);
-				hash.Add ("20f",32);
-			helper = new byte[]{1,2,4,8,16,32};
+			fieldMasks = new Hashtable();
+			fieldMasks.Add ("002",0);
+				fieldMasks.Add ("012",0);
+			fieldMasks.Add ("101",56);
+				fieldMasks.Add ("201",56);
+			fieldMasks.Add ("111",32);
+				fieldMasks.Add ("211",36);
+			fieldMasks.Add ("102",32);
+				fieldMasks.Add ("202",36);
+			fieldMasks.Add ("112",32);
+				fieldMasks.Add ("212",38);
+			fieldMasks.Add ("204",37);
+				fieldMasks.Add ("214",37);
+			fieldMasks.Add ("205",36);
+				fieldMasks.Add ("215",38);
+			fieldMasks.Add ("10f",32);
+				fieldMasks.Add ("20f",32);
+			fieldFlags = new byte[]{1,2,4,8,16,32};
 		}
 		/// <summary>
 		/// combine passport information.
@@ -105,13 +105,13 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 			string param = level.ToString() + direction.ToString() + requestType.ToString("x");
 			if (param.StartsWith("0"))
 				param = "002";
-			if (!hash.Contains(param))
+			if (!fieldMasks.Contains(param))
 				throw new InvalidPassportException ("the passport protocal param is invalid.");
-			int att = (int)hash[param];
+			int fieldMask = (int)fieldMasks[param];
 			int length =4;
-			for (int i=0;i<helper.Length;i++)
+			for (int i=0;i<fieldFlags.Length;i++)
 			{
-				if ((att&helper[i]) == helper[i])
+				if ((fieldMask&fieldFlags[i]) == fieldFlags[i])
 					length += 16;
 			}
 
@@ -123,12 +123,12 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 			requestType <<= 4;
 			ret[3] = (byte)(level + requestType);
 			int point=4;
-			for (int i=helper.Length-1;i>-1;i--)
+			for (int i=fieldFlags.Length-1;i>-1;i--)
 			{
-				if ((att&helper[i]) == helper[i])
+				if ((fieldMask&fieldFlags[i]) == fieldFlags[i])
 				{
 					byte[] temp;
-					switch (helper[i])
+					switch (fieldFlags[i])
 					{
 						case 0x20:
 							temp = info.PassportID.ToByteArray();
@@ -175,13 +175,13 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 			int level = input[3]&0xf;
 			int requestType = (input[3]>>4) & 0xf;
 			string param = level.ToString()+direction.ToString()+requestType.ToString("x");
-			if (!hash.Contains(param))
+			if (!fieldMasks.Contains(param))
 				throw new InvalidPassportException ("the passport protocal param is invalid.");
-			int att = (int)hash[param];
+			int fieldMask = (int)fieldMasks[param];
 			int length =4;
-			for (int i=0;i<helper.Length;i++)
+			for (int i=0;i<fieldFlags.Length;i++)
 			{
-				if ((att&helper[i]) == helper[i])
+				if ((fieldMask&fieldFlags[i]) == fieldFlags[i])
 					length += 16;
 			}
 			if (input.Length != length)
@@ -189,13 +189,13 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 			int point = 4;
 			PassportInfo info=new PassportInfo();
 			info.RequestType = requestType;
-			for (int i=helper.Length-1;i>-1;i--)
+			for (int i=fieldFlags.Length-1;i>-1;i--)
 			{
-				if ((att&helper[i]) == helper[i])
+				if ((fieldMask&fieldFlags[i]) == fieldFlags[i])
 				{
 					byte[] temp = new byte[16];
 					Array.Copy(input,point,temp,0,16);
-					switch (helper[i])
+					switch (fieldFlags[i])
 					{
 						case 0x20:
 							info.PassportID = new Guid(temp);
