@@ -24,7 +24,7 @@ namespace DALVALIO.Component.SecurityExtension
 
 		public byte[] Encode(byte[] input)
 		{
-			if(compressLevel==0)
+			if(compressLevel==(int)CompressLevel.NoCompress)
 				return input;
 			
 			MemoryStream outStream=new MemoryStream();

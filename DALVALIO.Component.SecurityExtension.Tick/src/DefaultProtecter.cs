@@ -21,14 +21,14 @@ namespace DALVALIO.Component.SecurityExtension
 		{
 			switch (protectedType)
 			{
-				case 0x01:							
+				case (int)ProtectLevel.Integrality:							
 					MD5 algo=new MD5();
 					byte[] outByte=algo.ComputeHash(input);
 					MemoryStream stream=new MemoryStream();
 					stream.Write(outByte,0,outByte.Length);
 					stream.Write(input,0,input.Length);
 					return stream.ToArray();						
-				case 0x02:
+				case (int)ProtectLevel.Encrypt:
 					DES des=new DES();
 					des.SetKey(key);
 					return des.Encrypt(input,0,input.Length);					
@@ -47,7 +47,7 @@ namespace DALVALIO.Component.SecurityExtension
 
 			switch (protectedType)
 			{
-				case 0x01:	
+				case (int)ProtectLevel.Integrality:	
 					MD5 algo=new MD5();
 					int hashlen=param[1];
 					if(input.Length<hashlen)
@@ -67,7 +67,7 @@ namespace DALVALIO.Component.SecurityExtension
 					}
 
 					return data;
-				case 0x02:
+				case (int)ProtectLevel.Encrypt:
 					DES des=new DES();
 					des.SetKey(key);
 					return des.Decrypt(input);										
@@ -103,7 +103,7 @@ namespace DALVALIO.Component.SecurityExtension
 			
 			switch(protectedType)
 			{
-				case 0x01:
+				case (int)ProtectLevel.Integrality:
 					ret[1]=0x10;
 					break;
 			}

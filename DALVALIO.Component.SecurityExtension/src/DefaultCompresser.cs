@@ -24,7 +24,7 @@ namespace DALVALIO.Component.SecurityExtension
 		/// <returns>encoded data</returns>
 		public byte[] Encode (byte[] input)
 		{
-			if (compressLevel == 0)
+			if (compressLevel == (int)CompressLevel.NoCompress)
 				return input;
 			System.IO.MemoryStream stream = new System.IO.MemoryStream ();
 			Deflater def = new Deflater (compressLevel);

@@ -27,14 +27,14 @@ namespace DALVALIO.Component.SecurityExtension
 		{
 			switch (protectedType)
 			{
-				case 1:	//md5
+				case (int)ProtectLevel.Integrality:	//md5
 					MD5 md5 = new MD5 ();
 					byte[] hashCode = md5.ComputeHash (input);
 					System.IO.MemoryStream stream = new System.IO.MemoryStream ();
 					stream.Write (hashCode,0,hashCode.Length);
 					stream.Write (input,0,input.Length);
 					return stream.ToArray ();
-				case 2:	//des
+				case (int)ProtectLevel.Encrypt:	//des
 					DES des = new DES ();
 					des.SetKey (key);
 					return des.Encrypt (input,0,input.Length);
@@ -58,7 +58,7 @@ namespace DALVALIO.Component.SecurityExtension
 				throw new SecurityExtensionException ("the algorithmic code is invalide.");
 			switch (protectedType)
 			{
-				case 1:	//md5
+				case (int)ProtectLevel.Integrality:	//md5
 					MD5 md5 = new MD5 ();
 					int length = param[1];
 					byte[] hashCode = new byte [length];
@@ -72,7 +72,7 @@ namespace DALVALIO.Component.SecurityExtension
 							throw new SecurityExtensionException ("the data is invalid.(hash)");
 					}
 					return data;
-				case 2:	//des
+				case (int)ProtectLevel.Encrypt:	//des
 					DES des = new DES ();
 					des.SetKey (key);
 					return des.Decrypt (input);
@@ -112,7 +112,7 @@ namespace DALVALIO.Component.SecurityExtension
 		{
 			byte[] param=new byte[2];
 			param[0] = (byte)this.protectedType;
-			if (protectedType == 1)
+			if (protectedType == (int)ProtectLevel.Integrality)
 				param[1] = 16;
 			return param;
 		}

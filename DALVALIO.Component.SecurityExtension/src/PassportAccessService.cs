@@ -64,7 +64,7 @@ namespace DALVALIO.Component.SecurityExtension
 			if (!this.ValidateAccount (pi.Username,pi.Password))
 				throw new InvalidPassportException("error username or password.");
 			Passport ps = manager.CreatePassport (pi.PassportID);
-			return packer.PackForAccess (GetPassporter(true),2,1,1,ps,"","",Guid.Empty);
+			return packer.PackForAccess (GetPassporter(true),(int)PassportSecurityLevel.TransPassport,(int)PortType.Server,1,ps,"","",Guid.Empty);
 		}
 
 		/// <summary>
@@ -99,7 +99,7 @@ namespace DALVALIO.Component.SecurityExtension
 				throw new InvalidPassportException ();
 			Passport ps = manager.GetPassport(pi.PassportID);
 			ps.DisposeAsynPassport(pi.TransactionID);
-			return packer.PackForAccess (GetPassporter(true),2,1,5,ps,"","",pi.TransactionID);
+			return packer.PackForAccess (GetPassporter(true),(int)PassportSecurityLevel.TransPassport,(int)PortType.Server,5,ps,"","",pi.TransactionID);
 		}
 	}
 	public class PassportHeader : System.Web.Services.Protocols.SoapHeader

@@ -99,7 +99,7 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 			//write header
 			buffer[0]=0x50;
 			buffer[1]=0x53;
-			if(direction==1)
+			if(direction==(int)PortType.Server)
 				buffer[2]=0x01;
 			
 			requestType<<=4;
@@ -260,12 +260,12 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 			ph.Actor="Passport";
 			
 			byte[] buffer;
-			if(level==0)
-				buffer=SerializePassportInfo(0,0,null);
+			if(level==(int)PassportSecurityLevel.None)
+				buffer=SerializePassportInfo((int)PassportSecurityLevel.None,(int)PortType.Client,null);
 			else			
 			{
 				SingerPassportManager spm=SingerPassportManager.GetInstance();
-				buffer=SerializePassportInfo(level,0,CombinePassport(spm.GetPassport().IsAysnRequest()?4:2,spm.GetPassport()));
+				buffer=SerializePassportInfo(level,(int)PortType.Client,CombinePassport(spm.GetPassport().IsAysnRequest()?4:2,spm.GetPassport()));
 			}
 			
 			
@@ -299,7 +299,7 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 			buffer=passporter.Decode(buffer);
 			PassportInfo passportInfo=DeserializePassportInfo(buffer);
 			
-			if(level==0)
+			if(level==(int)PassportSecurityLevel.None)
 				return;
 			
 			SingerPassportManager spu=SingerPassportManager.GetInstance();

@@ -91,7 +91,7 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 
 				//send modiefied request for new passport id to access
 				PassportInfoPacker packer=new PassportInfoPacker();					
-				string request=packer.PackForAccess(sponsorPassporter,Configure.PassportLevel,0,1,created.GetPassport(),username,password,Guid.Empty);
+				string request=packer.PackForAccess(sponsorPassporter,Configure.PassportLevel,(int)PortType.Client,1,created.GetPassport(),username,password,Guid.Empty);
 				string response=access.Login(request);
 				PassportInfo info=packer.UnpackForAccess(supporterPassporter,response);
 				created.UpdatePassport(info,Configure.PassportLevel);				
@@ -118,7 +118,7 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 		public void DisposePassport()
 		{
 			PassportInfoPacker packer=new PassportInfoPacker();			
-			string request=packer.PackForAccess(sponsorPassporter,Configure.PassportLevel,0,15,manager.GetPassport(),"","",Guid.Empty);
+			string request=packer.PackForAccess(sponsorPassporter,Configure.PassportLevel,(int)PortType.Client,15,manager.GetPassport(),"","",Guid.Empty);
 			access.Logout(request);
 			
 			manager=null;
@@ -135,7 +135,7 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 				throw new InvalidPassportException("invalid passport");
 			
 			//new id maybe be accept or not
-			if(level==2)				
+			if(level==(int)PassportSecurityLevel.TransPassport)				
 				passport.UpdateTransaction(pi.TransactionID);
 			
 			if(pi.RequestType==5)
@@ -150,7 +150,7 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 		public void DisposeAsynPassport()
 		{
 			PassportInfoPacker packer=new PassportInfoPacker();			
-			string request=packer.PackForAccess(sponsorPassporter,2,0,5,manager.GetPassport(),"","",Guid.Empty);
+			string request=packer.PackForAccess(sponsorPassporter,(int)PassportSecurityLevel.TransPassport,(int)PortType.Client,5,manager.GetPassport(),"","",Guid.Empty);
 			string response=access.DisposeAsynPassport(request);
 			PassportInfo info=packer.UnpackForAccess(supporterPassporter,response);
 			
@@ -162,7 +162,7 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 			if(passport.PassportID!=pi.PassportID)
 				return false;			
 			
-			if(level==2)
+			if(level==(int)PassportSecurityLevel.TransPassport)
 				if(pi.RequestType==2)
 				{
 					if(passport.TransactionID!=pi.LastTransactionID)

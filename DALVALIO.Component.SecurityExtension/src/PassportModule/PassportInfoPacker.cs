@@ -118,7 +118,7 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 			byte[] ret = new byte[length];
 			ret[0] = (byte)'P';
 			ret[1] = (byte)'S';
-			if (direction == 1)
+			if (direction == (int)PortType.Server)
 				ret[2] = 0x01;
 			requestType <<= 4;
 			ret[3] = (byte)(level + requestType);
@@ -284,12 +284,12 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 			PassportHeader header = new PassportHeader ();
 			header.Actor = "Passport";
 			byte[] data;
-			if (level == 0)
-				data = SerializePassportInfo (level, 1, null);
+			if (level == (int)PassportSecurityLevel.None)
+				data = SerializePassportInfo (level, (int)PortType.Server, null);
 			else
 			{
 				PassportManager manager = PassportManager.GetInstance ();
-				data = SerializePassportInfo (level,1,CombinePassport(info.RequestType,manager.GetPassport(info.PassportID),info.TransactionID));
+				data = SerializePassportInfo (level,(int)PortType.Server,CombinePassport(info.RequestType,manager.GetPassport(info.PassportID),info.TransactionID));
 			}
 			data = passporter.Encode (data);
 			header.Passport = System.Convert.ToBase64String (data);
@@ -307,12 +307,12 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 			PassportHeader header = new PassportHeader ();
 			header.Actor = "Passport";
 			byte[] data;
-			if (level == 0)
-				data = SerializePassportInfo (0, 0, null);
+			if (level == (int)PassportSecurityLevel.None)
+				data = SerializePassportInfo ((int)PassportSecurityLevel.None, (int)PortType.Client, null);
 			else
 			{
 				SingerPassportManager manager = SingerPassportManager.GetInstance ();
-				data = SerializePassportInfo (level, 0, CombinePassport (manager.GetPassport().IsAysnRequest()?4:2, manager.GetPassport ()));
+				data = SerializePassportInfo (level, (int)PortType.Client, CombinePassport (manager.GetPassport().IsAysnRequest()?4:2, manager.GetPassport ()));
 			}
 			data = passporter.Encode (data);
 			header.Passport = System.Convert.ToBase64String (data);
@@ -341,7 +341,7 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 			if (psString=="" && level != 0)
 				throw new Exception ("the passport header is missing.");
 
-			if (level == 0)
+			if (level == (int)PassportSecurityLevel.None)
 				return null;
 
 			byte[] msg = System.Convert.FromBase64String(psString);
@@ -351,7 +351,7 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 			Passport passport = manager.GetPassport(info.PassportID);
 			if (passport == null)
 				throw new InvalidPassportException ("passport is missing");
-			if (level == 2)
+			if (level == (int)PassportSecurityLevel.TransPassport)
 				passport.UpdateTransaction (info);
 			return info;
 		}
@@ -377,7 +377,7 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 			if (psString=="" && level != 0)
 				throw new Exception ("the passport header is missing.");
 
-			if (level == 0)
+			if (level == (int)PassportSecurityLevel.None)
 				return;
 
 			byte[] msg = System.Convert.FromBase64String(psString);

@@ -17,7 +17,7 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 			SecurityExtensionConfigure sec = (SecurityExtensionConfigure)System.Configuration.ConfigurationSettings.GetConfig("SecurityExtension/Configure");
 			if (sec == null)
 				throw new ConfigurationException ("SecurityExtension/Configure","lost security extension configure.");
-			if (sec.PassportLevel == 0)
+			if (sec.PassportLevel == (int)PassportSecurityLevel.None)
 				throw new NotSupportedException ("can not create SingerPassportManager when the passport level is 0");
 			manager = new PassportManager ();
 		}

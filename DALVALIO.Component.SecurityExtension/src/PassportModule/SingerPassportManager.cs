@@ -31,7 +31,7 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 			SecurityExtensionConfigure sec = (SecurityExtensionConfigure)System.Configuration.ConfigurationSettings.GetConfig("SecurityExtension/Configure");
 			if (sec == null)
 				throw new ConfigurationException ("SecurityExtension/Configure","lost security extension configure.");
-			if (sec.PassportLevel == 0)
+			if (sec.PassportLevel == (int)PassportSecurityLevel.None)
 				throw new NotSupportedException ("can not create SingerPassportManager when the passport level is 0");
 
 			sponsorPassporter = (IPassporter)Activator.CreateInstance(SecurityExtensionConfigure.GetTargetType(sec.Sponsor.Passport.Handler));
@@ -86,7 +86,7 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 				SecurityExtensionConfigure sec = (SecurityExtensionConfigure)System.Configuration.ConfigurationSettings.GetConfig("SecurityExtension/Configure");
 				SingerPassportManager created = new SingerPassportManager(Guid.NewGuid());
 				PassportInfoPacker packer = new PassportInfoPacker ();
-				string request = packer.PackForAccess(sponsorPassporter,sec.PassportLevel,0,1,created.GetPassport(),username,password, Guid.Empty );
+				string request = packer.PackForAccess(sponsorPassporter,sec.PassportLevel,(int)PortType.Client,1,created.GetPassport(),username,password, Guid.Empty );
 				string response = access.Login (request);
 				PassportInfo info = packer.UnpackForAccess (supporterPassporter, response);
 				created.UpdatePassport(info,sec.PassportLevel);
@@ -123,7 +123,7 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 		{
 			SecurityExtensionConfigure sec = (SecurityExtensionConfigure)System.Configuration.ConfigurationSettings.GetConfig("SecurityExtension/Configure");
 			PassportInfoPacker packer = new PassportInfoPacker ();
-			string request = packer.PackForAccess(sponsorPassporter,sec.PassportLevel,0,15,manager.GetPassport(), "","", Guid.Empty );
+			string request = packer.PackForAccess(sponsorPassporter,sec.PassportLevel,(int)PortType.Client,15,manager.GetPassport(), "","", Guid.Empty );
 			access.Logout (request);
 			manager = null;
 		}
@@ -146,7 +146,7 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 		{
 			if (!CheckPassport (pi,level))
 				throw new InvalidPassportException("invalid passport");
-			if (level == 2)
+			if (level == (int)PassportSecurityLevel.TransPassport)
 				passport.UpdateTransaction(pi.TransactionID);
 			if (pi.RequestType == 5)
 				passport.InternalAsynID = Guid.Empty;
@@ -166,7 +166,7 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 		public void DisposeAsynPassport ()
 		{
 			PassportInfoPacker packer = new PassportInfoPacker ();
-			string request = packer.PackForAccess(sponsorPassporter,2,0,5,manager.GetPassport(), "","", Guid.Empty );
+			string request = packer.PackForAccess(sponsorPassporter,(int)PassportSecurityLevel.TransPassport,(int)PortType.Client,5,manager.GetPassport(), "","", Guid.Empty );
 			string response = access.DisposeAsynPassport(request);
 			PassportInfo info = packer.UnpackForAccess (supporterPassporter, response);
 			SecurityExtensionConfigure sec = (SecurityExtensionConfigure)System.Configuration.ConfigurationSettings.GetConfig("SecurityExtension/Configure");
@@ -183,7 +183,7 @@ namespace DALVALIO.Component.SecurityExtension.PassportModule
 		{
 			if (passport.PassportID != pi.PassportID)
 				return false;
-			if (level == 2)
+			if (level == (int)PassportSecurityLevel.TransPassport)
 			{
 				if (pi.RequestType == 2)
 				{
